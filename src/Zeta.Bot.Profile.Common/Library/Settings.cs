@@ -156,6 +156,7 @@ namespace Settings
                             insertionPoint = i;
                             continue;
                         }
+                        _in = false;
                     }
 
                     if (_in)
@@ -287,7 +288,7 @@ namespace Settings
             else if (control is FontDialog)
             {
                 string type = ReadString(section, setting, "Microsoft Sans Serif");
-                int size = ReadInteger(section, setting, 7);
+                int size = ReadInteger(section, setting + "Size", 7);
 
                 ((FontDialog)control).Font = new Font(type, size);
             }
@@ -316,7 +317,7 @@ namespace Settings
             else if (control is FontDialog)
             {
                 WriteString(section, setting, ((FontDialog)control).Font.Name);
-                WriteInteger(section, setting, (int)((FontDialog)control).Font.Size);
+                WriteInteger(section, setting + "Size", (int)((FontDialog)control).Font.Size);
             }
             else
                 Console.WriteLine(String.Format("Unknown type: {0}", control.GetType()));
