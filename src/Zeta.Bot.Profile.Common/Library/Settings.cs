@@ -29,8 +29,8 @@ namespace Settings
         {
             if (encoding == null)
                 encoding = System.Text.Encoding.UTF8;
-            using (var csv = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var sr = new StreamReader(csv, encoding))
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var sr = new StreamReader(stream, encoding))
             {
                 List<string> file = new List<string>();
                 while (!sr.EndOfStream)
@@ -134,7 +134,7 @@ namespace Settings
             Save();
         }
 
-        bool set_hash(string sct, string ky, string dv)
+        bool set_hash(string sct, string ky, string value)
         {
             bool _in = false; // in the Section
             bool sectionFound = false;
@@ -165,7 +165,7 @@ namespace Settings
 
                         if (Tmp.Length == 2 && Tmp[0].ToLower() == ky.ToLower())
                         {
-                            LINES[i] = String.Format("{0}={1}", ky, dv);
+                            LINES[i] = String.Format("{0}={1}", ky, value);
                             return true;
                         }
                     }
@@ -174,10 +174,10 @@ namespace Settings
                 if (!sectionFound)
                 {
                     LINES.Add(String.Format("[{0}]", sct));
-                    LINES.Add(String.Format("{0}={1}", ky, dv));
+                    LINES.Add(String.Format("{0}={1}", ky, value));
                 }
                 else
-                    LINES.Insert(insertionPoint + 1, ky + "=" + dv);
+                    LINES.Insert(insertionPoint + 1, ky + "=" + value);
 
 
 
